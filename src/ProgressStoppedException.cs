@@ -1,0 +1,12 @@
+using System;
+
+namespace FeedbackCollector
+{
+    public sealed class ProgressStoppedException : Exception
+    {
+        public ProgressStoppedException(string text)
+            : base(text)
+        {
+        }
+    }
+}

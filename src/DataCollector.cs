@@ -55,11 +55,7 @@ namespace FeedbackCollector
                 flags = flags | MCBackupFlags.MCBU_SIGNALS;
             }
 
-            FeedbackCom.interop.IFeedbackUtils fbUtils = 
-                (FeedbackCom.interop.CFeedbackUtils)
-                Activator.CreateInstance(
-                    Type.GetTypeFromCLSID(
-                        new Guid("{1F7D5F52-3AA7-474C-ABA8-545682DCD346}")));
+            FeedbackCom.interop.IFeedbackUtils fbUtils = new FeedbackCom.interop.CFeedbackUtils();
 
             // remove old data
             if (Directory.Exists(_path))

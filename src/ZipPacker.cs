@@ -12,7 +12,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Diagnostics;
 
-using FeedbackCollector.tar;
+using ICSharpCode.SharpZipLib.Tar;
 using System.Linq;
 
 namespace FeedbackCollector

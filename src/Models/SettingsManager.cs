@@ -152,7 +152,7 @@ namespace FeedbackCollector.Models
 
                     if (hfItem.Value != null && hfItem.Value.Trim() != string.Empty)
                     {
-                        if (hfItem.TypeFiles == EnumTypes.TypeFiles.SubDirectory)
+                        if (hfItem.TypeFiles != EnumTypes.TypeFiles.File)
                         {
                             CollectFilesPath(result, hfItem.Value, hfItem.Extensions, progressProcess);
                         }

@@ -1,0 +1,8 @@
+namespace FeedbackCollector
+{
+    public enum ETypeFeedback
+    {
+        Bug,
+        Feature,
+    }
+}

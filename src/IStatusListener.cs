@@ -1,0 +1,11 @@
+namespace FeedbackCollector
+{
+    public interface IStatusListener
+    {
+        void UpdateState(string state, bool canStop);
+
+        void UpdateStateProgress(string progress, bool canStop);
+
+        void UpdateStateProgress(long done, long total);
+    }
+}

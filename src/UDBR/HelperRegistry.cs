@@ -48,34 +48,23 @@ namespace UDBR
         /// </summary>
         public static List<HelperRegistry> GetAllValuesByPath(string path, out string error)
         {
-            error = null;
-            try
+            return ReadKey(path, key => key.GetValueNames().Select(n => new HelperRegistry
             {
-                using (var key = OpenKey(path))
-                {
-                    if (key != null)
-                    {
-                        return key.GetValueNames().Select(n => new HelperRegistry
-                        {
-                            RegKey = path,
-                            RegName = n,
-                            RegValue = key.GetValue(n),
-                        }).ToList();
-                    }
-                }
-                error = string.Format("Registry key '{0}' not found", path);
-            }
-            catch (Exception ex)
-            {
-                error = ex.Message;
-            }
-            return null;
+                RegKey = path,
+                RegName = n,
+                RegValue = key.GetValue(n),
+            }).ToList(), out error);
         }
 
         /// <summary>
         /// Names of the subkeys; null and the error when the key can't be opened
         /// </summary>
         public static string[] GetAllSubPathsByPath(string path, out string error)
+        {
+            return ReadKey(path, key => key.GetSubKeyNames(), out error);
+        }
+
+        private static T ReadKey<T>(string path, Func<RegistryKey, T> read, out string error) where T : class
         {
             error = null;
             try
@@ -84,7 +73,7 @@ namespace UDBR
                 {
                     if (key != null)
                     {
-                        return key.GetSubKeyNames();
+                        return read(key);
                     }
                 }
                 error = string.Format("Registry key '{0}' not found", path);

@@ -97,6 +97,7 @@ namespace FeedbackCollector
                         {
                             status.UpdateStateProgress(string.Format("Process {0} (ID={1}) not respond", MCprocess.MainModule.FileName, MCprocess.Id), true);
                         }
+                        wh.Close();
                         
                         // studies
                         if (File.Exists(_path + MCprocess.Id + "\\studies.txt"))

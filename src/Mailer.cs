@@ -15,22 +15,23 @@ namespace FeedbackCollector
         {
             try
             {
-                MailMessage mail = new MailMessage();
-                mail.From = new MailAddress(from);
-                mail.To.Add(new MailAddress(mailto));
-                mail.Subject = caption;
-                mail.Body = message;
-                mail.IsBodyHtml = true;                
+                using (MailMessage mail = new MailMessage())
+                using (SmtpClient client = new SmtpClient())
+                {
+                    mail.From = new MailAddress(from);
+                    mail.To.Add(new MailAddress(mailto));
+                    mail.Subject = caption;
+                    mail.Body = message;
+                    mail.IsBodyHtml = true;                
 
-                SmtpClient client = new SmtpClient();
-                client.Host = smtpServer;
-                client.Port = 587;
-                client.EnableSsl = true;
-                client.Credentials =
-                        new NetworkCredential(from.Split('@')[0], password);
-                client.DeliveryMethod = SmtpDeliveryMethod.Network;
-                client.Send(mail);
-                mail.Dispose();
+                    client.Host = smtpServer;
+                    client.Port = 587;
+                    client.EnableSsl = true;
+                    client.Credentials =
+                            new NetworkCredential(from.Split('@')[0], password);
+                    client.DeliveryMethod = SmtpDeliveryMethod.Network;
+                    client.Send(mail);
+                }
             }
             catch (Exception ex)
             {
@@ -69,15 +70,18 @@ namespace FeedbackCollector
                     Uri.EscapeDataString(username), Uri.EscapeDataString(email),
                     Uri.EscapeDataString(subj), Uri.EscapeDataString(message));
 
-                HttpWebResponse response = PostMethod(postedData,
-                    FeedbackEnvironment.MailPHPUrl);
-
-                if (response != null)
+                using (HttpWebResponse response = PostMethod(postedData,
+                    FeedbackEnvironment.MailPHPUrl))
                 {
-                    var reader = new StreamReader(response.GetResponseStream(), 
-                        System.Text.Encoding.UTF8);
-                    string respond = reader.ReadToEnd();
-                    Trace.TraceInformation(string.Format("PostPHP response: {0}", respond));
+                    if (response != null)
+                    {
+                        using (var reader = new StreamReader(response.GetResponseStream(), 
+                            System.Text.Encoding.UTF8))
+                        {
+                            string respond = reader.ReadToEnd();
+                            Trace.TraceInformation(string.Format("PostPHP response: {0}", respond));
+                        }
+                    }
                 }
             }
             catch (Exception ex)

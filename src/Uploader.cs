@@ -64,10 +64,12 @@ namespace FeedbackCollector
                                 System.Diagnostics.Trace.TraceInformation(string.Format("WebException: FtpUpload stream close failed with response: StatusDescription: '{0}', StatusCode: '{1}', ExitMessage: '{2}'", response.StatusDescription, response.StatusCode, response.ExitMessage));
                             }
                             System.Diagnostics.Trace.TraceError(ex.ToString());
+                            throw;
                         }
                         catch (Exception x)
                         {
                             System.Diagnostics.Trace.TraceError(x.ToString());
+                            throw;
                         }
                         System.Diagnostics.Trace.TraceInformation("FtpUpload streams disposing...");
                     }
@@ -114,6 +116,7 @@ namespace FeedbackCollector
             catch (Exception x)
             {
                 System.Diagnostics.Trace.TraceError(x.ToString());
+                throw;
             }
         }
 

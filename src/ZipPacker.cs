@@ -103,45 +103,51 @@ namespace FeedbackCollector
                 // process-wide current directory is switched here and switched back after the
                 // loop.
                 Directory.SetCurrentDirectory(packToDir);
-                // get names all files and subfolders names
-                // collected names contain full path
-                List<string> packingFiles = get_files(packToDir);
-
-                int count = packingFiles.Count;
-
-                int i = 0;
-                // add each file to internal archive
-                foreach (string file in packingFiles)
+                try
                 {
-                    Trace.TraceInformation(file);
+                    // get names all files and subfolders names
+                    // collected names contain full path
+                    List<string> packingFiles = get_files(packToDir);
 
-                    // strip full path to new relative path
-                    // Logs/Something, where Logs is a parent directory name for all elements
-                    try
+                    int count = packingFiles.Count;
+
+                    int i = 0;
+                    // add each file to internal archive
+                    foreach (string file in packingFiles)
                     {
-                        // removeAt is the parent's length plus the separator, so the path keeps
-                        // the staging folder's own name as its first element: with parent
-                        // C:\Temp\mc_x (12 characters), removeAt is 13, and
-                        // C:\Temp\mc_x\Logs\a.log becomes Logs\a.log.
-                        string inTarArchivePath = file.Substring(removeAt);
-                        TarEntry entry = TarEntry.CreateEntryFromFile(inTarArchivePath);
+                        Trace.TraceInformation(file);
 
-                        // write the header to the underlying stream
-                        // in non verbose mode information about adding files indfo is logged
-                        tarOutputStream.WriteEntry(entry, false);
-                    }
-                    catch (Exception err)
-                    {
-                        // A file that fails is logged and left out of the archive, but the counter
-                        // still advances so that progress reaches count.
-                        Trace.TraceError(err.ToString());
-                    }
+                        // strip full path to new relative path
+                        // Logs/Something, where Logs is a parent directory name for all elements
+                        try
+                        {
+                            // removeAt is the parent's length plus the separator, so the path keeps
+                            // the staging folder's own name as its first element: with parent
+                            // C:\Temp\mc_x (12 characters), removeAt is 13, and
+                            // C:\Temp\mc_x\Logs\a.log becomes Logs\a.log.
+                            string inTarArchivePath = file.Substring(removeAt);
+                            TarEntry entry = TarEntry.CreateEntryFromFile(inTarArchivePath);
 
-                    i++;
-                    status.UpdateStateProgress(string.Format(Properties.Resources.StatusMsg_PackCreateTarProgress, i, count), true);
+                            // write the header to the underlying stream
+                            // in non verbose mode information about adding files indfo is logged
+                            tarOutputStream.WriteEntry(entry, false);
+                        }
+                        catch (Exception err)
+                        {
+                            // A file that fails is logged and left out of the archive, but the counter
+                            // still advances so that progress reaches count.
+                            Trace.TraceError(err.ToString());
+                        }
+
+                        i++;
+                        status.UpdateStateProgress(string.Format(Properties.Resources.StatusMsg_PackCreateTarProgress, i, count), true);
+                    }
                 }
-                // restore save folder
-                Directory.SetCurrentDirectory(oldFolder);
+                finally
+                {
+                    // restore save folder
+                    Directory.SetCurrentDirectory(oldFolder);
+                }
             }
 
             return tar_file_path;

@@ -1,11 +1,12 @@
 """Stand-ins for support's servers, which are not on these machines: the FTP server that takes
 the packages, the mail form that mails support, and the SMTP server that the program falls back to.
-Ports, logins and addresses come from the program's src/App.config.
+Ports, logins and addresses come from the program's src/App.config. The FTP server, like a nearly
+full disk, takes files of at most 4 MiB: a larger upload is refused once its data is in.
 Run: /usr/bin/python3 servers.py FOLDER CERT KEY (uploads go to FOLDER/ftp, mail to the Maildir FOLDER/mailbox)."""
 import email.message, mailbox, os, ssl, sys, threading, time, urllib.parse, xml.etree.ElementTree as ET
 from http.server import BaseHTTPRequestHandler, HTTPServer
 from pyftpdlib.authorizers import DummyAuthorizer
-from pyftpdlib.handlers import FTPHandler
+from pyftpdlib.handlers import DTPHandler, FTPHandler
 from pyftpdlib.servers import FTPServer
 from aiosmtpd.controller import Controller
 from aiosmtpd.handlers import Mailbox
@@ -20,10 +21,26 @@ os.makedirs(os.path.join(folder, "ftp"), exist_ok=True)
 maildir = mailbox.Maildir(os.path.join(folder, "mailbox"))
 
 # FTP: one user with the configured login, serving FOLDER/ftp
+class QuotaDTPHandler(DTPHandler):
+    def handle_close(self):
+        if self.receive and not self._closed and self.get_transmitted_bytes() > 4 << 20:
+            self._resp = ("552 Exceeded storage allocation.", print)
+            self.close()  # the transfer is not finished, so the handler below drops the file
+        else:
+            super().handle_close()
+
+
+class QuotaFTPHandler(FTPHandler):
+    dtp_handler = QuotaDTPHandler
+
+    def on_incomplete_file_received(self, file):
+        os.remove(file)
+
+
 authorizer = DummyAuthorizer()
 authorizer.add_user(settings["FtpLogin"], settings["FtpPassword"], os.path.join(folder, "ftp"), perm="elradfmw")
-FTPHandler.authorizer = authorizer
-ftp = FTPServer((ftp_url.hostname, ftp_url.port), FTPHandler)
+QuotaFTPHandler.authorizer = authorizer
+ftp = FTPServer((ftp_url.hostname, ftp_url.port), QuotaFTPHandler)
 threading.Thread(target=ftp.serve_forever, daemon=True).start()
 
 

@@ -1,4 +1,5 @@
 using FeedbackCollector.EnumTypes;
+using FeedbackCollector.Interfaces;
 using FeedbackCollector.Models;
 using Microsoft.Win32;
 using System;
@@ -50,6 +51,10 @@ namespace FeedbackCollector.Tests
             var info = SettingsManager.InfoCollect(
                 new List<HelperRegistry> { new HelperRegistry { RegKey = path, StopNames = new[] { "secret" }, StopKeys = new[] { "private" } } },
                 null, TypeSettings.MCFiles);
+            var stopAtSub = new StopAtSubKey();
+            var stopped = SettingsManager.InfoCollect(
+                new List<HelperRegistry> { new HelperRegistry { RegKey = path } },
+                null, TypeSettings.MCFiles, null, null, stopAtSub);
             Registry.CurrentUser.DeleteSubKeyTree(name);
 
             var all = info.GetAllList();
@@ -61,6 +66,24 @@ namespace FeedbackCollector.Tests
             Assert.Equal(7, values["Number"].Value);
             Assert.Equal(RegistryValueKind.DWord, values["Number"].RegistryKeySubType);
             Assert.Same(values["Inner"].ParentInfo, all.Single(n => n.TypeData == TypeData.RegistryPath && n.Value.ToString().EndsWith("sub", StringComparison.OrdinalIgnoreCase)));
+            // a stop while the collection enters a subkey also stops the collection inside it
+            Assert.DoesNotContain(stopped.GetAllList(), n => n.Name == "Inner");
+        }
+
+        private class StopAtSubKey : IProgressProcess
+        {
+            private bool stopped;
+
+            public bool IsDoProgress()
+            {
+                return !stopped;
+            }
+
+            public string Message
+            {
+                get { return null; }
+                set { stopped |= string.Equals(value, "Sub", StringComparison.OrdinalIgnoreCase); }
+            }
         }
 
         [Fact]

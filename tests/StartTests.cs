@@ -104,6 +104,19 @@ namespace FeedbackCollector.Tests
         {
             Assert.Equal(1, RunWithSetting("FtpPassword", "wrong"));
             Assert.Null(FindMail("description " + package));
+
+            // the stand-in server refuses a file over 4 MiB once its data is in
+            WriteBigLog(5 << 20);
+            Assert.Equal(1, Run("Logs", "Upload"));
+            Assert.Null(FindMail("description " + package));
+            Assert.Empty(Directory.GetFiles(Path.Combine(Helpers.StubDir, "ftp"), Path.GetFileName(package) + "*"));
+        }
+
+        private void WriteBigLog(int size)
+        {
+            var bytes = new byte[size];
+            new Random(1).NextBytes(bytes);
+            File.WriteAllBytes(Path.Combine(data, "big.log"), bytes);
         }
 
         private class StopDuringUpload : ConsoleStatus
@@ -123,9 +136,7 @@ namespace FeedbackCollector.Tests
         [Fact]
         public void StopDuringUploadLeavesNoFileOnFtp()
         {
-            var bytes = new byte[1 << 20];
-            new Random(1).NextBytes(bytes);
-            File.WriteAllBytes(Path.Combine(data, "big.log"), bytes);
+            WriteBigLog(1 << 20);
             var uploaded = Path.Combine(Helpers.StubDir, "ftp", Path.GetFileName(package));
             var status = new StopDuringUpload { TemporaryFile = uploaded + ".upload" };
 

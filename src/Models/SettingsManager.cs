@@ -356,7 +356,7 @@ namespace FeedbackCollector.Models
 
                         if (stopKeys.Union(subStopKeys).Select(s => s.ToLowerInvariant()).Contains(subKeyName.ToLowerInvariant(), new CompareStopKey()) == false)
                         {
-                            CollectRegistryPath(siRegPath, path + @"\" + subKeyName, stopKeys, stopKeyNames, stopNames, stopKinds, lRegStop, subStopKeyNames);
+                            CollectRegistryPath(siRegPath, path + @"\" + subKeyName, stopKeys, stopKeyNames, stopNames, stopKinds, lRegStop, subStopKeyNames, progressProcess);
                         }
                     }
                 }
@@ -391,8 +391,10 @@ namespace FeedbackCollector.Models
                     {
                         files = HelperFiles.GetFilesPath(path, true, extensions, progressProcess);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        Trace.TraceError(ex.ToString());
+                        parent.ChildrenInfo.Remove(siFilesPath);
                     }
 
                     if (files != null)
@@ -455,8 +457,9 @@ namespace FeedbackCollector.Models
                                 };
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        Trace.TraceError(ex.ToString());
                     }
 
                    

@@ -25,22 +25,17 @@ class QuotaDTPHandler(DTPHandler):
     def handle_close(self):
         if self.receive and not self._closed and self.get_transmitted_bytes() > 4 << 20:
             self._resp = ("552 Exceeded storage allocation.", print)
-            self.close()  # the transfer is not finished, so the handler below drops the file
+            self.close()
+            os.remove(self.file_obj.name)
         else:
             super().handle_close()
 
 
-class QuotaFTPHandler(FTPHandler):
-    dtp_handler = QuotaDTPHandler
-
-    def on_incomplete_file_received(self, file):
-        os.remove(file)
-
-
 authorizer = DummyAuthorizer()
 authorizer.add_user(settings["FtpLogin"], settings["FtpPassword"], os.path.join(folder, "ftp"), perm="elradfmw")
-QuotaFTPHandler.authorizer = authorizer
-ftp = FTPServer((ftp_url.hostname, ftp_url.port), QuotaFTPHandler)
+FTPHandler.authorizer = authorizer
+FTPHandler.dtp_handler = QuotaDTPHandler
+ftp = FTPServer((ftp_url.hostname, ftp_url.port), FTPHandler)
 threading.Thread(target=ftp.serve_forever, daemon=True).start()
 
 

@@ -61,10 +61,10 @@ namespace FeedbackCollector.Settings
                     TypeFiles.File, tmp, null));
             }
 
-            if (File.Exists(ProductPathInfo.ProductPathInfo.ASCIIExportSсhedulerPath))
+            if (File.Exists(ProductPathInfo.ProductPathInfo.ASCIIExportSchedulerPath))
             {
                 helperInfo.Add(new HelperFiles(
-                    TypeFiles.File, ProductPathInfo.ProductPathInfo.ASCIIExportSсhedulerPath, null));
+                    TypeFiles.File, ProductPathInfo.ProductPathInfo.ASCIIExportSchedulerPath, null));
             }
 
             if (File.Exists(ProductPathInfo.ProductPathInfo.PortfolioGDBFilePath))

@@ -26,7 +26,7 @@ namespace ProductPathInfo
         public static string DataCollectSettingsFilePath { get { return InData("DataCollectSettings.xml"); } }
         public static string RobustnessDataPath { get { return InData("Robustness"); } }
         public static string CASDataPath { get { return InData("CAS"); } }
-        public static string ASCIIExportSсhedulerPath { get { return InData("ASCIIExportScheduler.xml"); } }
+        public static string ASCIIExportSchedulerPath { get { return InData("ASCIIExportScheduler.xml"); } }
         public static string PortfolioGDBFilePath { get { return InData("Portfolio.gdb"); } }
         public static string UnicodeDictionaryFilePath { get { return InData("UnicodeDictionary.dat"); } }
 

@@ -31,8 +31,8 @@ namespace FeedbackCollector.Models
             {
                 if (x != null && y != null)
                 {
-                    var isC = x.Contains("==");
-                    if (isC == false)
+                    var isExact = x.Contains("==");
+                    if (isExact == false)
                     {
                         return y.ToLowerInvariant().Contains(x.ToLowerInvariant());
                     }
@@ -44,9 +44,9 @@ namespace FeedbackCollector.Models
                 return false;
             }
 
-            public int GetHashCode(string codeh)
+            public int GetHashCode(string obj)
             {
-                return codeh.GetHashCode();
+                return obj.GetHashCode();
             }
 
             #endregion
@@ -175,13 +175,13 @@ namespace FeedbackCollector.Models
 
 
 
-        public static void CollectRegistryKey(SettingsInfoCollect parent, HelperRegistry hrItem, string[] StopNames, RegistryValueKind[] stopKinds)
+        public static void CollectRegistryKey(SettingsInfoCollect parent, HelperRegistry hrItem, string[] stopNames, RegistryValueKind[] stopKinds)
         {
             if (parent != null)
             {
-                if (StopNames != null)
+                if (stopNames != null)
                 {
-                    if (StopNames.Select(s => s.ToLowerInvariant()).Contains(hrItem.RegName.ToLowerInvariant(), new CompareStopKey()))
+                    if (stopNames.Select(s => s.ToLowerInvariant()).Contains(hrItem.RegName.ToLowerInvariant(), new CompareStopKey()))
                         return;
                 }
 
@@ -250,24 +250,24 @@ namespace FeedbackCollector.Models
             {
                 if (lRegStop.Any())
                 {
-                    var r1 = lRegStop.Where(r => r.RegKey.ToLowerInvariant() == path.ToLowerInvariant() && r.IsStopThisOnly == false);
+                    var subtreeStops = lRegStop.Where(r => r.RegKey.ToLowerInvariant() == path.ToLowerInvariant() && r.IsStopThisOnly == false);
 
-                    var r2 = lRegStop.Where(r => r.RegKey.ToLowerInvariant() == path.ToLowerInvariant() && r.IsStopThisOnly);
+                    var thisOnlyStops = lRegStop.Where(r => r.RegKey.ToLowerInvariant() == path.ToLowerInvariant() && r.IsStopThisOnly);
 
-                    if (r2.Any())
+                    if (thisOnlyStops.Any())
                     {
-                        subStopKeys = r2.Where(r => r.StopKeys != null).SelectMany(r => r.StopKeys).Distinct().ToArray();
-                        subStopKeyNames = r2.Where(r => r.StopKeyNames != null).SelectMany(r => r.StopKeyNames).Distinct().ToArray();
-                        subStopNames = r2.Where(r => r.StopNames != null).SelectMany(r => r.StopNames).Distinct().ToArray();
-                        subStopKinds = r2.Where(r => r.StopKinds != null).SelectMany(r => r.StopKinds).Distinct().ToArray();
+                        subStopKeys = thisOnlyStops.Where(r => r.StopKeys != null).SelectMany(r => r.StopKeys).Distinct().ToArray();
+                        subStopKeyNames = thisOnlyStops.Where(r => r.StopKeyNames != null).SelectMany(r => r.StopKeyNames).Distinct().ToArray();
+                        subStopNames = thisOnlyStops.Where(r => r.StopNames != null).SelectMany(r => r.StopNames).Distinct().ToArray();
+                        subStopKinds = thisOnlyStops.Where(r => r.StopKinds != null).SelectMany(r => r.StopKinds).Distinct().ToArray();
                     }
                     
-                    if (r1.Any())
+                    if (subtreeStops.Any())
                     {
-                        stopKeys = stopKeys.Union(r1.Where(r => r.StopKeys != null).SelectMany(r => r.StopKeys)).Distinct().ToArray();
-                        stopKeyNames = stopKeyNames.Union(r1.Where(r => r.StopKeyNames != null).SelectMany(r => r.StopKeyNames)).Distinct().ToArray();
-                        stopNames = stopNames.Union(r1.Where(r => r.StopNames != null).SelectMany(r => r.StopNames)).Distinct().ToArray();
-                        stopKinds = stopKinds.Union(r1.Where(r => r.StopKinds != null).SelectMany(r => r.StopKinds)).Distinct().ToArray();
+                        stopKeys = stopKeys.Union(subtreeStops.Where(r => r.StopKeys != null).SelectMany(r => r.StopKeys)).Distinct().ToArray();
+                        stopKeyNames = stopKeyNames.Union(subtreeStops.Where(r => r.StopKeyNames != null).SelectMany(r => r.StopKeyNames)).Distinct().ToArray();
+                        stopNames = stopNames.Union(subtreeStops.Where(r => r.StopNames != null).SelectMany(r => r.StopNames)).Distinct().ToArray();
+                        stopKinds = stopKinds.Union(subtreeStops.Where(r => r.StopKinds != null).SelectMany(r => r.StopKinds)).Distinct().ToArray();
                     }
 
                     
@@ -326,13 +326,13 @@ namespace FeedbackCollector.Models
 
                 #region GetAllSubPathsByPath
 
-                var stackKeys = HelperRegistry.GetAllSubPathsByPath(path, out sError);
+                var subKeys = HelperRegistry.GetAllSubPathsByPath(path, out sError);
 
-                if (stackKeys != null)
+                if (subKeys != null)
                 {
-                    for (int i = 0; i < stackKeys.Length; i++)
+                    for (int i = 0; i < subKeys.Length; i++)
                     {
-                        var subKeyName = stackKeys[i];
+                        var subKeyName = subKeys[i];
 
                         if (subKeyName.Length == 0)
                         {

@@ -98,16 +98,15 @@ namespace FeedbackCollector
                 string oldFolder = Directory.GetCurrentDirectory();
 
                 // change current folder
-                string packToDir = directoryToCompress;
                 // The relative entry paths built below only resolve against this folder, so the
                 // process-wide current directory is switched here and switched back after the
                 // loop.
-                Directory.SetCurrentDirectory(packToDir);
+                Directory.SetCurrentDirectory(directoryToCompress);
                 try
                 {
                     // get names all files and subfolders names
                     // collected names contain full path
-                    List<string> packingFiles = get_files(packToDir);
+                    List<string> packingFiles = get_files(directoryToCompress);
 
                     int count = packingFiles.Count;
 
@@ -182,13 +181,13 @@ namespace FeedbackCollector
                     // The tar lives in a separate scratch folder that the using block deletes
                     // after the gzip file is written; CreateTar has closed its stream by the time
                     // it returns, so the length read next is final.
-                    var tarInfo = CreateTar(status, sourceDir, tdir.TempDir, "common.tar");
+                    var tarFilePath = CreateTar(status, sourceDir, tdir.TempDir, "common.tar");
 
                     // open tar archive, create new gzipped version
                     Stream fout;
                     FileStream fin;
 
-                    long length = new FileInfo(tarInfo).Length;
+                    long length = new FileInfo(tarFilePath).Length;
                     long copyCount = 0;
 
                     int copyPercent = 1;
@@ -205,7 +204,7 @@ namespace FeedbackCollector
                     // create gzip stream
                     using (GZipStream gzipOutputStream = new GZipStream(fout, CompressionMode.Compress))
                     // input tar stream
-                    using (fin = new FileStream(tarInfo, FileMode.Open))
+                    using (fin = new FileStream(tarFilePath, FileMode.Open))
                     {
                         var buffer = new byte[4096];
                         var bytesRead = 0;
@@ -218,7 +217,7 @@ namespace FeedbackCollector
                             {
                                 copyPercent++;
                                 status.UpdateStateProgress(
-                                    (long)copyCount, (long)length);
+                                    copyCount, length);
                             }
                         }
                     }                    

@@ -79,13 +79,13 @@ namespace FeedbackCollector.Settings
                     TypeFiles.File, ProductPathInfo.ProductPathInfo.UnicodeDictionaryFilePath, null));
             }
 
-            var com = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal),
+            var tradingTechnologiesPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal),
                 "TradingTechnologies");
 
-            if (Directory.Exists(com))
+            if (Directory.Exists(tradingTechnologiesPath))
             {
                 helperInfo.Add(new HelperFiles(
-                   TypeFiles.Path, com, null));
+                   TypeFiles.Path, tradingTechnologiesPath, null));
             }
 
             var res = Models.SettingsManager.InfoCollect(null,

@@ -108,8 +108,7 @@ namespace FeedbackCollector
             }
             catch (ProgressStoppedException)
             {
-                // FtpUpload's temporary name
-                Uploader.FtpDelete(status, ftpAddress + ".upload", FeedbackEnvironment.FtpLogin, FeedbackEnvironment.FtpPassword);
+                Uploader.FtpDelete(status, ftpAddress + Uploader.TemporarySuffix, FeedbackEnvironment.FtpLogin, FeedbackEnvironment.FtpPassword);
                 throw;
             }
 

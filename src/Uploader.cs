@@ -6,10 +6,15 @@ namespace FeedbackCollector
 {
     internal static class Uploader
     {
+        /// <summary>
+        /// Suffix of the name that FtpUpload uploads to before it renames the file
+        /// </summary>
+        public const string TemporarySuffix = ".upload";
+
         public static void FtpUpload(IStatusListener status, string filename, string ftpAddress, string login, string password)
         {
             // upload to temporary file
-            string tempFtpLogFile = ftpAddress + ".upload";
+            string tempFtpLogFile = ftpAddress + TemporarySuffix;
             FtpUploadImpl(status, filename, tempFtpLogFile, login, password);
             // move to permanent file
             FtpRename(tempFtpLogFile, ftpAddress, login, password);
